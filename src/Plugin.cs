@@ -26,6 +26,8 @@ namespace CrosshairChanger
         private static ConfigEntry<Color> _crosshairColor;
         private static ConfigEntry<float> _crosshairSize;
         private static ConfigEntry<Utils.CrosshairSelection> _crosshairSelection;
+        // Holds the watcher so a garbage collection does not end the live reload.
+        private static FileSystemWatcher _configWatcher;
 
 
         private void ConfigWatcher()
@@ -40,6 +42,7 @@ namespace CrosshairChanger
             // SettingChanged handlers it raises can touch Unity objects.
             watcher.SynchronizingObject = ThreadingHelper.SynchronizingObject;
             watcher.EnableRaisingEvents = true;
+            _configWatcher = watcher;
         }
 
         private void OnConfigChanged(object sender, FileSystemEventArgs e)
@@ -90,7 +93,7 @@ namespace CrosshairChanger
         private void OnDestroy()
         {
             // Unpatch Harmony
-            _harmony.UnpatchSelf();
+            _harmony.UnpatchAll(modGUID);
         }
 
 
