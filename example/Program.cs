@@ -40,7 +40,7 @@ namespace Example
             }
 
             var input = Task.Run(Console.ReadLine);
-            while (!input.IsCompleted)
+            do
             {
                 string line = Frame();
                 if (line != shown)
@@ -49,6 +49,7 @@ namespace Example
                 }
                 Thread.Sleep(100);
             }
+            while (!input.IsCompleted);
 
             loader.SendMessage("OnDestroy");
             Console.WriteLine(Frame());
