@@ -138,9 +138,15 @@ namespace CrosshairChanger
 
                 // Reapplies the sprite whenever the selection entry changes, including after a
                 // reload picked up by the watcher. The lambda captures this Hud and the default
-                // sprite found above.
-                _crosshairSelection.SettingChanged += (e, a) =>
+                // sprite found above, and removes itself once this Hud is destroyed.
+                System.EventHandler onSelectionChanged = null;
+                onSelectionChanged = (e, a) =>
                 {
+                    if (__instance == null)
+                    {
+                        _crosshairSelection.SettingChanged -= onSelectionChanged;
+                        return;
+                    }
                     Image crosshairImage = __instance.m_crosshair.gameObject.GetComponent<Image>();
 
                     crosshairImage.sprite = _crosshairSelection.Value switch
@@ -161,6 +167,7 @@ namespace CrosshairChanger
                         _ => __instance.m_crosshair.gameObject.GetComponent<Image>().sprite
                     };
                 };
+                _crosshairSelection.SettingChanged += onSelectionChanged;
 
                 Image crosshairImage = __instance.m_crosshair.gameObject.GetComponent<Image>();
 

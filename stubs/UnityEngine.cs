@@ -7,9 +7,11 @@ using System.Reflection;
 
 namespace UnityEngine
 {
+#pragma warning disable CS0660, CS0661
     public class Object
     {
         private static readonly List<Object> _all = new List<Object>();
+        private bool _destroyed;
 
         public string name { get; set; }
 
@@ -28,6 +30,16 @@ namespace UnityEngine
                 return _all.OfType<T>().ToArray();
             }
         }
+
+        public static void Destroy(Object obj)
+        {
+            obj._destroyed = true;
+        }
+
+        // A destroyed object equals null, as in the engine.
+        public static bool operator ==(Object x, Object y) => x is null || y is null ? (x ?? y)?._destroyed != false : ReferenceEquals(x, y);
+
+        public static bool operator !=(Object x, Object y) => !(x == y);
     }
 
     public static class Resources
@@ -40,7 +52,9 @@ namespace UnityEngine
 
     public class Component : Object
     {
-        public GameObject gameObject { get; internal set; }
+        private GameObject _gameObject;
+
+        public GameObject gameObject { get => this == null ? throw new System.InvalidOperationException(GetType().Name + " was destroyed") : _gameObject; internal set => _gameObject = value; }
 
         public Transform transform => gameObject.transform;
     }

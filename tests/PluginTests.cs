@@ -95,10 +95,13 @@ namespace CrosshairChanger.Tests
         }
 
         [Fact]
-        public void Job2_HudWithoutCrosshairIsLeftAlone()
+        public void Job2_HudWithoutCrosshairOrDestroyedIsLeftAlone()
         {
             Edit("Crosshair Option = Radiation", () => Crosshair.sprite.name == "crosshairs_12");
             MakeHud(false);
+            Hud gone = MakeHud(true);
+            UnityEngine.Object.Destroy(gone.m_crosshair);
+            UnityEngine.Object.Destroy(gone);
             int seen = _log.ToString().Length;
             Edit("Crosshair Option = Circle", () => Crosshair.sprite.name == "crosshairs_05");
             Assert.DoesNotContain("There was an issue", _log.ToString().Substring(seen));
