@@ -106,7 +106,7 @@ namespace CrosshairChanger
             /// </summary>
             [HarmonyPostfix]
             [HarmonyPatch(typeof(Hud), "UpdateCrosshair")]
-            public static void HudAwake_Prefix(Hud __instance, Player player)
+            public static void HudUpdateCrosshair_Postfix(Hud __instance, Player player)
             {
                 // Only the local player's crosshair is restyled. Other calls leave the image
                 // untouched.
