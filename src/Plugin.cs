@@ -4,7 +4,6 @@ using HarmonyLib;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Reflection.Emit;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -34,9 +33,9 @@ namespace CrosshairChanger
         {
             // The filter matches only this plugin's file name inside the config folder.
             var watcher = new FileSystemWatcher(BepInEx.Paths.ConfigPath, configFileName);
-            watcher.Changed += new FileSystemEventHandler(OnConfigChanged);
-            watcher.Created += new FileSystemEventHandler(OnConfigChanged);
-            watcher.Renamed += new RenamedEventHandler(OnConfigChanged);
+            watcher.Changed += OnConfigChanged;
+            watcher.Created += OnConfigChanged;
+            watcher.Renamed += OnConfigChanged;
             watcher.IncludeSubdirectories = true;
             // Delivers watcher events on the Unity main thread, so Config.Reload and the
             // SettingChanged handlers it raises can touch Unity objects.
@@ -78,13 +77,12 @@ namespace CrosshairChanger
             // Crosshair config
             _crosshairColor = Config.Bind("General", "Crosshair Color", new Color(255f, 255f, 255f), new ConfigDescription("Crosshair color."));
             // BepInEx clamps values outside 0.1 to 5 through the acceptable range.
-            _crosshairSize = Config.Bind("General", "Crosshair Size", (float)1.5f, new ConfigDescription("Crosshair size.", new AcceptableValueRange<float>(0.1f, 5f)));
+            _crosshairSize = Config.Bind("General", "Crosshair Size", 1.5f, new ConfigDescription("Crosshair size.", new AcceptableValueRange<float>(0.1f, 5f)));
             _crosshairSelection = Config.Bind("General", "Crosshair Option", Utils.CrosshairSelection.Default, new ConfigDescription("Custom crosshairs."));
 
             // Patch Harmony
-            Assembly assembly = Assembly.GetExecutingAssembly();
             // Applies every [HarmonyPatch] class in this assembly, including CrosshairPatch.
-            _harmony.PatchAll(assembly);
+            _harmony.PatchAll(Assembly.GetExecutingAssembly());
 
             // Watch config file for changes
             ConfigWatcher();
