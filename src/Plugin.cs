@@ -138,7 +138,7 @@ namespace CrosshairChanger
                 // reload picked up by the watcher. The lambda captures this Hud and the default
                 // sprite found above, and removes itself once this Hud is destroyed.
                 System.EventHandler onSelectionChanged = null;
-                onSelectionChanged = (e, a) =>
+                onSelectionChanged = (sender, args) =>
                 {
                     if (__instance == null)
                     {
